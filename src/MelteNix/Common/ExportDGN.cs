@@ -1,5 +1,6 @@
 using Bentley.Interop.MicroStationDGN;
-using GeoAPI.Geometries;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
+using ILinearRing = NetTopologySuite.Geometries.LinearRing;
 using GeoJSON.Net;
 using GeoJSON.Net.Feature;
 using GeoJSON.Net.Geometry;
@@ -633,7 +634,7 @@ namespace MelteNix.Common
             if (pinfo.geom == null)
                 return;
             int VertexCount =0;
-            for (int i2 = 1; i2 <= pinfo.geom.NumGeometries; i2++)
+            for (int i2 = 0; i2 < pinfo.geom.NumGeometries; i2++)
             {
                 try
                 {
@@ -643,7 +644,7 @@ namespace MelteNix.Common
                 catch { }
             }
           
-            for (int iG = 1; iG <= pinfo.geom.NumGeometries; iG++)
+            for (int iG = 0; iG < pinfo.geom.NumGeometries; iG++)
             {
 
                 int VertexNo = 0;
@@ -937,7 +938,7 @@ namespace MelteNix.Common
             var lstCoordinates = new List<Coordinate>();
             if (pinfo.geom.OgcGeometryType == OgcGeometryType.MultiPolygon)
             {
-                for (int gN = 1; gN <= pinfo.geom.NumGeometries; gN++)
+                for (int gN = 0; gN < pinfo.geom.NumGeometries; gN++)
                 {
                     try
                     {

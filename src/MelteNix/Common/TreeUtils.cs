@@ -1,12 +1,11 @@
 using Bentley.Interop.MicroStationDGN;
-using GeoAPI.Geometries;
 using GeoJSON.Net.Feature;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Envelope = GeoAPI.Geometries.Envelope;
-using IGeometry = GeoAPI.Geometries.IGeometry;
+using Envelope = NetTopologySuite.Geometries.Envelope;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Index.Quadtree;
 using NetTopologySuite.Operation.Polygonize;
@@ -321,7 +320,7 @@ namespace MelteNix.Common
                 level = designFile.Levels.Find(levelname);
                 if (level == null)
                 {
-                    designFile.AddNewLevel(levelname);
+                    level = designFile.AddNewLevel(levelname);
                     try
                     {
                         designFile.RewriteLevels();
