@@ -59,7 +59,7 @@ namespace MelteNix.Tests
         [InlineData("[[100,100],[121,121],[120,122],[99,101],[100,100]]", "angle=45", "12/100/ONT")]
         public void ParcelLabelStaysInsideTheParcel(string ring, string angle, string firstText)
         {
-            string[] listing = Run(Feature("LineString", "[" + ring.Substring(1)));
+            string[] listing = Run(Feature("LineString", ring));
             int cell = System.Array.FindIndex(listing, l => l.StartsWith("Cell"));
 
             Assert.EndsWith(angle, listing[cell]);
