@@ -78,18 +78,18 @@ namespace MelteNix.Tests
             Assert.Contains(listing, l => l.StartsWith("Cell level=\"Ranh gioi moi\""));
         }
 
-        static (Application, DesignFile, ExportDGN, string) NewDrawing()
+        static (DesignFile, ExportDGN, string) NewDrawing()
         {
             Application app = new Application();
             string output = Path.GetTempFileName();
             DesignFile designFile = app.CreateDesignFile("seed2d", output, true);
-            return (app, designFile, new ExportDGN(app, designFile), output);
+            return (designFile, new ExportDGN(app, designFile), output);
         }
 
         [Fact]
         public void PointElementIsALabelCellAtThePoint()
         {
-            var (app, designFile, export, output) = NewDrawing();
+            var (designFile, export, output) = NewDrawing();
             export.CreatePointElement(JsonConvert.DeserializeObject<Feature>(Feature("Point", "[50,60]", "\"sothua\": 7, \"dientich\": 35.5, \"loaidat\": \"LUC\", \"color\": 2")),
                 designFile.Levels.Find("Level 5"), null);
             designFile.Save();
@@ -102,7 +102,7 @@ namespace MelteNix.Tests
         [Fact]
         public void EllipseElementHasTheFeatureRadii()
         {
-            var (app, designFile, export, output) = NewDrawing();
+            var (designFile, export, output) = NewDrawing();
             export.CreateEllipseElement(JsonConvert.DeserializeObject<Feature>(Feature("Point", "[50,60]", "\"pradius\": 2, \"sradius\": \"1.5\"")), null, null);
             designFile.Save();
 
@@ -112,7 +112,7 @@ namespace MelteNix.Tests
         [Fact]
         public void CoordinatesTableOfALineFeature()
         {
-            var (app, designFile, export, output) = NewDrawing();
+            var (designFile, export, output) = NewDrawing();
             export.CreateCoordinatesTable(JsonConvert.DeserializeObject<Feature>(Feature("LineString", "[[10,10],[13,14],[13,20]]", "")),
                 designFile.Levels.Find("Level 3"), null, new Envelope(10, 13, 10, 20));
             designFile.Save();
