@@ -3,6 +3,7 @@ using GeoJSON.Net.Feature;
 using MelteNix.Common;
 using NetTopologySuite.Geometries;
 using Newtonsoft.Json;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -33,7 +34,7 @@ namespace MelteNix.Tests
         {
             string[] listing = Run(
                 Feature("LineString", "[[100,100],[120,100],[120,125],[100,125],[100,100]]"),
-                Feature("MultiLineString", "[[[120,100],[140,100]],[[140,100],[140,125],[120,125]],[[120,125],[120,100]]]", "\"sothua\": \"13\", \"dientich\": 500, \"linestyle\": \"0\""));
+                Feature("MultiLineString", "[[[120,100],[140,100]],[[140,100],[140,125],[120,125]],[[120,125],[120,100]]]", "\"sothua\": \"13\", \"dientich\": 500, \"linestyle\": \"0\", \"level\": null"));
 
             Assert.Equal(8, listing.Count(l => l.StartsWith("Line level=\"Level 10\"")));
             Assert.Contains("Line level=\"Level 10\" color=0 style=0 points=(100,125) (120,125) angle=0", listing);
@@ -57,6 +58,7 @@ namespace MelteNix.Tests
         [InlineData("[[100,100],[120,100],[120,120],[100,120],[100,100]]", "angle=0", "12")]
         [InlineData("[[100,100],[121,121],[119,123],[98,102],[100,100]]", "angle=45", "12")]
         [InlineData("[[100,100],[121,121],[120,122],[99,101],[100,100]]", "angle=45", "12/100/ONT")]
+        [InlineData("[[102,106],[100,95],[104,96],[110,102],[102,106]]", "angle=14.04", "12")]
         public void ParcelLabelStaysInsideTheParcel(string ring, string angle, string firstText)
         {
             string[] listing = Run(Feature("LineString", ring));
@@ -73,6 +75,7 @@ namespace MelteNix.Tests
                 Properties + ", \"level\": \"Ranh gioi moi\""));
 
             Assert.Equal(6, listing.Count(l => l.StartsWith("Line level=\"Level 10\"")));
+            Assert.Equal(6, listing.Count(l => l.StartsWith("Ellipse")));
             Assert.Contains(listing, l => l.StartsWith("Line level=\"Level 10\"") && l.Contains("(100,100)"));
             Assert.Contains(listing, l => l.StartsWith("Line level=\"Level 10\"") && l.Contains("(200,200)"));
             Assert.Contains(listing, l => l.StartsWith("Cell level=\"Ranh gioi moi\""));
@@ -84,6 +87,19 @@ namespace MelteNix.Tests
             string output = Path.GetTempFileName();
             DesignFile designFile = app.CreateDesignFile("seed2d", output, true);
             return (designFile, new ExportDGN(app, designFile), output);
+        }
+
+        [Fact]
+        public void BuildTreeTakesTheLevelsOfEachDesignFile()
+        {
+            List<Feature> features = new List<Feature> { JsonConvert.DeserializeObject<Feature>(Feature("Point", "[150,150]", Properties + ", \"level\": \"Thua chinh\"")) };
+            for (int run = 0; run < 2; run++)
+            {
+                var (designFile, _, _) = NewDrawing();
+                TreeUtils.buildTree(designFile, features, out List<Parcelinfo> parcels, out Envelope envelope);
+
+                Assert.Same(designFile.Levels.Find("Thua chinh"), parcels[0].level);
+            }
         }
 
         [Fact]
@@ -113,12 +129,12 @@ namespace MelteNix.Tests
         public void CoordinatesTableOfALineFeature()
         {
             var (designFile, export, output) = NewDrawing();
-            export.CreateCoordinatesTable(JsonConvert.DeserializeObject<Feature>(Feature("LineString", "[[10,10],[13,14],[13,20]]", "")),
+            export.CreateCoordinatesTable(JsonConvert.DeserializeObject<Feature>(Feature("LineString", "[[10,10],[13,14],[13,20],[10,10]]", "")),
                 designFile.Levels.Find("Level 3"), null, new Envelope(10, 13, 10, 20));
             designFile.Save();
             string[] texts = Texts(File.ReadAllLines(output));
 
-            Assert.Equal(new[] { "2-1", "5", "1-2", "6", "Cạnh ", "Chiều dài (m)" }, texts);
+            Assert.Equal(new[] { "3-1", "10.44", "2-3", "6", "1-2", "5", "Cạnh ", "Chiều dài (m)" }, texts);
         }
     }
 }

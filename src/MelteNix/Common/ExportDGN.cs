@@ -208,6 +208,7 @@ namespace MelteNix.Common
                             originShape.RotateAboutZ(origin, optAngle);
                             originShape.Redraw(MsdDrawingMode.msdDrawingModeNormal);
                             IGeometry geom = getGeometryFromShape(originShape);
+                            originShape.RotateAboutZ(origin, -optAngle);
                             if (!parcelBound.Intersects(geom))
                             {
                                 if (lev != null)
@@ -239,6 +240,7 @@ namespace MelteNix.Common
                                     shape90.RotateAboutZ(origin, optAngle);
                                     shape90.Redraw(MsdDrawingMode.msdDrawingModeNormal);
                                     IGeometry geom = getGeometryFromShape(shape90);
+                                    shape90.RotateAboutZ(origin, -optAngle);
                                     if (!parcelBound.Intersects(geom))
                                     {
                                         if (lev != null)
@@ -426,10 +428,10 @@ namespace MelteNix.Common
                 }
                 if ((i + 1) < coordinateCount)
                 {
-                    double x1 = lstCoordinates[i + 1].X;
-                    double x0 = lstCoordinates[i].X;
-                    double y1 = lstCoordinates[i + 1].Y;
-                    double y0 = lstCoordinates[i].Y;
+                    double x1 = lstCoordinates[coordinateCount - i - 1].X;
+                    double x0 = lstCoordinates[coordinateCount - i - 2].X;
+                    double y1 = lstCoordinates[coordinateCount - i - 1].Y;
+                    double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
                     Point3d lengthTextPoint = new Point3d();
                     lengthTextPoint = new Point3d { X = xmax + heigth1Col + (width - heigth1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
@@ -507,10 +509,10 @@ namespace MelteNix.Common
                 }
                 if ((i + 1) < coordinateCount)
                 {
-                    double x1 = lstCoordinates[i + 1].X;
-                    double x0 = lstCoordinates[i].X;
-                    double y1 = lstCoordinates[i + 1].Y;
-                    double y0 = lstCoordinates[i].Y;
+                    double x1 = lstCoordinates[coordinateCount - i - 1].X;
+                    double x0 = lstCoordinates[coordinateCount - i - 2].X;
+                    double y1 = lstCoordinates[coordinateCount - i - 1].Y;
+                    double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
                     Point3d lengthTextPoint = new Point3d();
                     lengthTextPoint = new Point3d { X = xmax + heigth1Col + (width - heigth1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
@@ -542,7 +544,7 @@ namespace MelteNix.Common
             if (pinfo.geom == null)
                 return;
             int VertexCount = 0;
-            for (int i2 = 1; i2 <= pinfo.geom.NumGeometries; i2++)
+            for (int i2 = 0; i2 < pinfo.geom.NumGeometries; i2++)
             {
                 try
                 {
@@ -553,7 +555,7 @@ namespace MelteNix.Common
             }
            
             int VertexNo = 0;
-            for (int iG = 1; iG <= pinfo.geom.NumGeometries; iG++)
+            for (int iG = 0; iG < pinfo.geom.NumGeometries; iG++)
             {
                 try
                 {
@@ -652,9 +654,9 @@ namespace MelteNix.Common
                 {
                     var geom = pinfo.geom.GetGeometryN(iG) as NetTopologySuite.Geometries.Geometry;
                     List<Coordinate> listCor = new List<Coordinate>();
-                    double ymax = pinfo.geom.Coordinates.Max(item => item.Y);
+                    double ymax = geom.Coordinates.Max(item => item.Y);
                     int index1 = 0;
-                    foreach(var item in pinfo.geom.Coordinates)
+                    foreach(var item in geom.Coordinates)
                     {
                         index1++;
                         if(ymax==item.Y)
@@ -663,13 +665,13 @@ namespace MelteNix.Common
                             break;
                         }
                     }
-                    for (int i=index1-1;i< pinfo.geom.Coordinates.Length;i++)
+                    for (int i=index1-1;i< geom.Coordinates.Length;i++)
                     {
-                        listCor.Add(pinfo.geom.Coordinates[i]);
+                        listCor.Add(geom.Coordinates[i]);
                     }
                     for (int i = 1; i < index1 ; i++)
                     {
-                        listCor.Add(pinfo.geom.Coordinates[i]);
+                        listCor.Add(geom.Coordinates[i]);
                     }
                     for (int ii = 0; ii < geom.Coordinates.Length - 1; ii++)
                     {
@@ -761,7 +763,7 @@ namespace MelteNix.Common
             if (pinfo.geom == null)
                 return;
             int VertexCount = 0;
-            for (int i2 = 1; i2 <= pinfo.geom.NumGeometries; i2++)
+            for (int i2 = 0; i2 < pinfo.geom.NumGeometries; i2++)
             {
                 try
                 {
@@ -772,7 +774,7 @@ namespace MelteNix.Common
             }
           
             int  VertexNo = 0;
-            for (int iG = 1; iG <= pinfo.geom.NumGeometries; iG++)
+            for (int iG = 0; iG < pinfo.geom.NumGeometries; iG++)
             {
                 try
                 {
@@ -852,7 +854,7 @@ namespace MelteNix.Common
             var lstCoordinates = new List<Coordinate>();
             if (pinfo.geom.OgcGeometryType == OgcGeometryType.MultiPolygon)
             {
-                for (int gN = 1; gN <= pinfo.geom.NumGeometries; gN++)
+                for (int gN = 0; gN < pinfo.geom.NumGeometries; gN++)
                 {
                     try
                     {
@@ -906,10 +908,10 @@ namespace MelteNix.Common
                 }
                 if ((i + 1) < coordinateCount)
                 {
-                    double x1 = lstCoordinates[i + 1].X;
-                    double x0 = lstCoordinates[i].X;
-                    double y1 = lstCoordinates[i + 1].Y;
-                    double y0 = lstCoordinates[i].Y;
+                    double x1 = lstCoordinates[coordinateCount - i - 1].X;
+                    double x0 = lstCoordinates[coordinateCount - i - 2].X;
+                    double y1 = lstCoordinates[coordinateCount - i - 1].Y;
+                    double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
                     Point3d lengthTextPoint = new Point3d();
                     lengthTextPoint = new Point3d { X = xmax + width1Col + (xCord - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };

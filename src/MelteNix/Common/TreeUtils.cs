@@ -48,6 +48,9 @@ namespace MelteNix.Common
 
             Envelope fullEnvelope = null;
             Quadtree<Parcelinfo> result = new Quadtree<Parcelinfo>();
+            dictLevels.Clear();
+            dictFonts.Clear();
+            dictLineStyles.Clear();
 
             
             for (int i = 0; i < features.Count; i++)
@@ -311,7 +314,8 @@ namespace MelteNix.Common
             {
                 object levelVal;
                 fea.Properties.TryGetValue("level", out levelVal);
-                levelname = levelVal.ToString();
+                if (levelVal != null)
+                    levelname = levelVal.ToString();
             }
 
             Level level;
