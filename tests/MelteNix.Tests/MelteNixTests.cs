@@ -96,7 +96,7 @@ namespace MelteNix.Tests
             for (int run = 0; run < 2; run++)
             {
                 var (designFile, _, _) = NewDrawing();
-                TreeUtils.buildTree(designFile, features, out List<Parcelinfo> parcels, out Envelope envelope);
+                TreeUtils.buildTree(designFile, features, out List<Parcelinfo> parcels, out _);
 
                 Assert.Same(designFile.Levels.Find("Thua chinh"), parcels[0].level);
             }
