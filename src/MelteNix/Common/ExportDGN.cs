@@ -310,15 +310,15 @@ namespace MelteNix.Common
             ILinearRing geo = null;
             try
             {
-                List<Coordinate> A_1 = new List<Coordinate>();
+                List<Coordinate> coordinates = new List<Coordinate>();
                 for (int i = 0; shape.VerticesCount > i; i++)
                 {
                     Point3d vertex = shape.get_Vertex(i + 1);
-                    A_1.Add(new Coordinate(vertex.X, vertex.Y));
+                    coordinates.Add(new Coordinate(vertex.X, vertex.Y));
                 }
                 Point3d firtPoint = shape.get_Vertex(1);
-                A_1.Add(new Coordinate(firtPoint.X, firtPoint.Y));
-                geo = new LinearRing(A_1.ToArray());
+                coordinates.Add(new Coordinate(firtPoint.X, firtPoint.Y));
+                geo = new LinearRing(coordinates.ToArray());
             }
             catch (Exception)
             {
@@ -329,14 +329,14 @@ namespace MelteNix.Common
 
         private double getBearing(Coordinate c1, Coordinate c2)
         {
-            double startLatitude = c1.X;
-            double startLongtitude = c1.Y;
+            double startLongitude = c1.X;
+            double startLatitude = c1.Y;
 
-            double endLatitude = c2.X;
-            double endLongtitude = c2.Y;
+            double endLongitude = c2.X;
+            double endLatitude = c2.Y;
 
-            double longitudeDifference = endLatitude - startLatitude;
-            double base_angle = ToDegrees(Math.Atan2(endLongtitude - startLongtitude, longitudeDifference));
+            double longitudeDifference = endLongitude - startLongitude;
+            double base_angle = ToDegrees(Math.Atan2(endLatitude - startLatitude, longitudeDifference));
             if (base_angle > 90)
             {
                 base_angle = base_angle - 180;
@@ -349,14 +349,14 @@ namespace MelteNix.Common
         }
         private double getOriginBearing(Coordinate c1, Coordinate c2)
         {
-            double startLatitude = c1.X;
-            double startLongtitude = c1.Y;
+            double startLongitude = c1.X;
+            double startLatitude = c1.Y;
 
-            double endLatitude = c2.X;
-            double endLongtitude = c2.Y;
+            double endLongitude = c2.X;
+            double endLatitude = c2.Y;
 
-            double longitudeDifference = endLatitude - startLatitude;
-            return Math.Atan2(endLongtitude - startLongtitude, longitudeDifference);
+            double longitudeDifference = endLongitude - startLongitude;
+            return Math.Atan2(endLatitude - startLatitude, longitudeDifference);
         }
         private double getTextWidth(TextElement text)
         {
@@ -386,7 +386,7 @@ namespace MelteNix.Common
                     lstCoordinates.Add(new Coordinate(point.Longitude, point.Latitude));
 
             double width = 13; //khung
-            double heigth1Col = 4.3;//2 colum
+            double width1Col = 4.3;//2 colum
             double heightPerRow = 1.55; //hang
             double heightTitle = 3;//title
             double totalHeigth = lstCoordinates.Count * heightPerRow + heightTitle;
@@ -407,7 +407,7 @@ namespace MelteNix.Common
                     intColor = Convert.ToInt32(s_color);
             }
             CreateLineElement(xmax, ymin, xmax, ymin + totalHeigth, lev, intColor,lineStyle, intWidth);
-            CreateLineElement(xmax + heigth1Col, ymin, xmax + heigth1Col, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
+            CreateLineElement(xmax + width1Col, ymin, xmax + width1Col, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
             CreateLineElement(xmax + width, ymin, xmax + width, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
 
             int coordinateCount = lstCoordinates.Count;
@@ -415,7 +415,7 @@ namespace MelteNix.Common
             for (int i = 0; i < coordinateCount; i++)
             {
                 Point3d coordinatePoint = new Point3d();
-                coordinatePoint.X = xmax + heigth1Col / 2;
+                coordinatePoint.X = xmax + width1Col / 2;
                 coordinatePoint.Y = ymin + i * heightPerRow + heightPerRow / 2;
                 if ((coordinateCount - (i + 1)) > 0)
                 {
@@ -434,7 +434,7 @@ namespace MelteNix.Common
                     double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
                     Point3d lengthTextPoint = new Point3d();
-                    lengthTextPoint = new Point3d { X = xmax + heigth1Col + (width - heigth1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                    lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                     VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
                 }
                 CreateLineElement(xmax, ymin + i * heightPerRow, xmax + width, ymin + i * heightPerRow, lev, intColor, lineStyle, intWidth);
@@ -443,10 +443,10 @@ namespace MelteNix.Common
             CreateLineElement(xmax, ymin + totalHeigth, xmax + width, ymin + totalHeigth, lev, intColor,null, intWidth);
             //title
             Point3d p1 = new Point3d();
-            p1.X = xmax + heigth1Col / 2;
+            p1.X = xmax + width1Col / 2;
             p1.Y = ymin + totalHeigth - heightTitle / 2;
             Point3d p2 = new Point3d();
-            p2.X = xmax + heigth1Col + (width - heigth1Col) / 2;
+            p2.X = xmax + width1Col + (width - width1Col) / 2;
             p2.Y = ymin + totalHeigth - heightTitle / 2;
 
             VeText(null, "Cạnh ", ref p1, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
@@ -466,7 +466,7 @@ namespace MelteNix.Common
                     lstCoordinates.Add(new Coordinate(point.Longitude, point.Latitude));
 
             double width = 13; //khung
-            double heigth1Col = 4.3;//2 colum
+            double width1Col = 4.3;//2 colum
             double heightPerRow = 1.55; //hang
             double heightTitle = 3;//title
             double totalHeigth = lstCoordinates.Count * heightPerRow + heightTitle;
@@ -488,7 +488,7 @@ namespace MelteNix.Common
                     intColor = Convert.ToInt32(s_color);
             }
             CreateLineElement(xmax, ymin, xmax, ymin + totalHeigth, lev, intColor,lineStyle, intWidth);
-            CreateLineElement(xmax + heigth1Col, ymin, xmax + heigth1Col, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
+            CreateLineElement(xmax + width1Col, ymin, xmax + width1Col, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
             CreateLineElement(xmax + width, ymin, xmax + width, ymin + totalHeigth, lev, intColor, lineStyle, intWidth);
 
             int coordinateCount = lstCoordinates.Count;
@@ -496,7 +496,7 @@ namespace MelteNix.Common
             for (int i = 0; i < coordinateCount; i++)
             {
                 Point3d coordinatePoint = new Point3d();
-                coordinatePoint.X = xmax + heigth1Col / 2;
+                coordinatePoint.X = xmax + width1Col / 2;
                 coordinatePoint.Y = ymin + i * heightPerRow + heightPerRow / 2;
                 if ((coordinateCount - (i + 1)) > 0)
                 {
@@ -515,7 +515,7 @@ namespace MelteNix.Common
                     double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
                     Point3d lengthTextPoint = new Point3d();
-                    lengthTextPoint = new Point3d { X = xmax + heigth1Col + (width - heigth1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                    lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                     VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
                 }
                 CreateLineElement(xmax, ymin + i * heightPerRow, xmax + width, ymin + i * heightPerRow, lev, intColor, lineStyle, intWidth);
@@ -524,10 +524,10 @@ namespace MelteNix.Common
             CreateLineElement(xmax, ymin + totalHeigth, xmax + width, ymin + totalHeigth, lev, intColor,null, intWidth);
             //title
             Point3d p1 = new Point3d();
-            p1.X = xmax + heigth1Col / 2;
+            p1.X = xmax + width1Col / 2;
             p1.Y = ymin + totalHeigth - heightTitle / 2;
             Point3d p2 = new Point3d();
-            p2.X = xmax + heigth1Col + (width - heigth1Col) / 2;
+            p2.X = xmax + width1Col + (width - width1Col) / 2;
             p2.Y = ymin + totalHeigth - heightTitle / 2;
 
             VeText(null, "Cạnh ", ref p1, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
@@ -548,8 +548,8 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var obj0 = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
-                    VertexCount = VertexCount + obj0.Coordinates.Length;
+                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
             }
@@ -640,8 +640,8 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var obj0 = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
-                    VertexCount = VertexCount + obj0.Coordinates.Length;
+                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
             }
@@ -767,8 +767,8 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var obj0 = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
-                    VertexCount = VertexCount + obj0.Coordinates.Length;
+                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
             }

@@ -214,16 +214,16 @@ namespace MelteNix.Common
                         GeoJSON.Net.Geometry.Point poin = fea.Geometry as GeoJSON.Net.Geometry.Point;
                         var parceinf = FeatureToParcelInfo(designFile, fea);
 
-                        Point error = new Point(poin.Coordinates.Longitude, poin.Coordinates.Latitude);
+                        Point point = new Point(poin.Coordinates.Longitude, poin.Coordinates.Latitude);
 
-                        if (!error.IsEmpty)
+                        if (!point.IsEmpty)
                         {
-                            parceinf.geom = error;
+                            parceinf.geom = point;
 
-                            result.Insert(error.EnvelopeInternal, parceinf);
+                            result.Insert(point.EnvelopeInternal, parceinf);
 
-                            if (fullEnvelope == null) fullEnvelope = error.EnvelopeInternal;
-                            else fullEnvelope.ExpandToInclude(error.EnvelopeInternal);
+                            if (fullEnvelope == null) fullEnvelope = point.EnvelopeInternal;
+                            else fullEnvelope.ExpandToInclude(point.EnvelopeInternal);
                         }
 
                         listParcelInfo.Add(parceinf);
