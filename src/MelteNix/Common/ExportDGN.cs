@@ -548,7 +548,7 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(i2);
                     VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
@@ -560,7 +560,7 @@ namespace MelteNix.Common
                 try
                 {
                     
-                    var geom = pinfo.geom.GetGeometryN(iG) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(iG);
                     for (int ii = 0; ii < geom.Coordinates.Length - 1; ii++)
                     {
                         var Cor1 = geom.Coordinates[ii];
@@ -640,7 +640,7 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(i2);
                     VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
@@ -652,7 +652,7 @@ namespace MelteNix.Common
                 int VertexNo = 0;
                 try
                 {
-                    var geom = pinfo.geom.GetGeometryN(iG) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(iG);
                     List<Coordinate> listCor = new List<Coordinate>();
                     double ymax = geom.Coordinates.Max(item => item.Y);
                     int index1 = 0;
@@ -767,7 +767,7 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var geom = pinfo.geom.GetGeometryN(i2) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(i2);
                     VertexCount = VertexCount + geom.Coordinates.Length;
                 }
                 catch { }
@@ -778,7 +778,7 @@ namespace MelteNix.Common
             {
                 try
                 {
-                    var geom = pinfo.geom.GetGeometryN(iG) as NetTopologySuite.Geometries.Geometry;
+                    var geom = pinfo.geom.GetGeometryN(iG);
                     for (int ii = 0; ii < geom.Coordinates.Length - 1; ii++)
                     {
                         var Cor1 = geom.Coordinates[ii];
