@@ -577,7 +577,7 @@ namespace MelteNix.Common
                             {
                                 if (pinfo.area > 0)
                                 {
-                                    // 1) Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
+                                    // Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
                                     Coordinate coord1 = new Coordinate(startx, starty);
                                     Coordinate coord2 = new Coordinate(endx, endy);
                                     double dimension = this.getEdgeLength(coord1, coord2);
@@ -689,7 +689,7 @@ namespace MelteNix.Common
                             {
                                 if (pinfo.area > 0)
                                 {
-                                    // 1) Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
+                                    // Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
                                     Coordinate coord1 = new Coordinate(startx, starty);
                                     Coordinate coord2 = new Coordinate(endx, endy);
                                     double dimension = this.getEdgeLength(coord1, coord2);
@@ -795,7 +795,7 @@ namespace MelteNix.Common
                             {
                                 if (pinfo.area > 0)
                                 {
-                                    // 1) Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
+                                    // Đi theo edge để sinh nhãn kích thước dọc theo cạnh. 
                                     Coordinate coord1 = new Coordinate(startx, starty);
                                     Coordinate coord2 = new Coordinate(endx, endy);
                                     double dimension = this.getEdgeLength(coord1, coord2);
