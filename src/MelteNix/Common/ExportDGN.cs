@@ -167,9 +167,7 @@ namespace MelteNix.Common
                 ellipse.Redraw(MsdDrawingMode.msdDrawingModeNormal);
             }
             double ofset = 1.0;
-            Point3d vertextPoint = new Point3d();
-            Point3d origin = new Point3d() { X = x + ofset, Y = y + ofset };
-            vertextPoint = origin;
+            Point3d vertextPoint = new Point3d() { X = x + ofset, Y = y + ofset };
             VeText(null, index.ToString(), ref vertextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, textWidth, color, font);
         }
 
@@ -433,8 +431,7 @@ namespace MelteNix.Common
                     double y1 = lstCoordinates[coordinateCount - i - 1].Y;
                     double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
-                    Point3d lengthTextPoint = new Point3d();
-                    lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                    Point3d lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                     VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
                 }
                 CreateLineElement(xmax, ymin + i * heightPerRow, xmax + width, ymin + i * heightPerRow, lev, intColor, lineStyle, intWidth);
@@ -514,8 +511,7 @@ namespace MelteNix.Common
                     double y1 = lstCoordinates[coordinateCount - i - 1].Y;
                     double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
-                    Point3d lengthTextPoint = new Point3d();
-                    lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                    Point3d lengthTextPoint = new Point3d { X = xmax + width1Col + (width - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                     VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, lev, 1, intColor, font);
                 }
                 CreateLineElement(xmax, ymin + i * heightPerRow, xmax + width, ymin + i * heightPerRow, lev, intColor, lineStyle, intWidth);
@@ -913,8 +909,7 @@ namespace MelteNix.Common
                     double y1 = lstCoordinates[coordinateCount - i - 1].Y;
                     double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
-                    Point3d lengthTextPoint = new Point3d();
-                    lengthTextPoint = new Point3d { X = xmax + width1Col + (xCord - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                    Point3d lengthTextPoint = new Point3d { X = xmax + width1Col + (xCord - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                     VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, pinfo.level, 1, intColor, pinfo.font);
                 }
                 CreateLineElement(xmax, ymin + i * heightPerRow, xmax + xCord, ymin + i * heightPerRow, pinfo.level, intColor, pinfo.linestyle, intWidth);
@@ -1018,8 +1013,7 @@ namespace MelteNix.Common
                         double y1 = lstCoordinates[coordinateCount - i - 1].Y;
                         double y0 = lstCoordinates[coordinateCount - i - 2].Y;
 
-                        Point3d lengthTextPoint = new Point3d();
-                        lengthTextPoint = new Point3d { X = xmax + width1Col + (xCord - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
+                        Point3d lengthTextPoint = new Point3d { X = xmax + width1Col + (xCord - width1Col) / 2, Y = ymin + i * heightPerRow + heightPerRow / 2 };
                         VeText(null, Math.Round(Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)), 2).ToString(), ref lengthTextPoint, 0, MsdTextJustification.msdTextJustificationCenterCenter, pinfo.level, 1, intColor, pinfo.font);
                     }catch(Exception ex)
                     {
